@@ -658,7 +658,7 @@ namespace Welririx.Cashiering
         {
             Result oResult = Result.Success;
 
-            string accountNumber = this.GetControlValContaining(VContext.SourceID).ToString();
+            string accountNumber = this.GetControlValueContaining(VContext.SourceID).ToString();
             oResult += CallChildApplet("Welririx.Billing.AccountNumberPopupApplet", new EventDelegate(OnAccountNumberPopupClosed),
                                     new object[] { accountNumber });
 

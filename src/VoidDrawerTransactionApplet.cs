@@ -827,7 +827,7 @@ namespace Welririx.Cashiering
 		{
 			Result res = Result.Success;
 			decimal tranAmt = 0.00m;
-			IDrawerTransactionCollection oTranList = ( IDrawerTransactionCollection )ServerApplication.NewComponent( "Welririx.Cashiering.DrawerTransactionCollection", null, CurrentUser );
+			IDrawerTransactionCollection oTranList = ( IDrawerTransactionCollection )ServerApplication.NewComponent( "Welririx.Cashiering.DrawerTransactionCollection", CurrentUser );
 
 			if ( oTranList != null )
 			{
