@@ -52,11 +52,9 @@ namespace Welririx.Cashiering
 			InitInfoViewer(objKey, m_DrawerTran);
 			IDrawerTransaction oSearchCom = (IDrawerTransaction)CompList.GetByID(m_DrawerTran);
 			oSearchCom.TransactionNumber = iTranNo;
-			// This load result is overwritten by the window open below, so a failed load is not
-			// reported to the caller.
 			res = oSearchCom.LoadByKey();
 
-			res = InitView();
+			res += InitView();
 
 			return res;
 		}
