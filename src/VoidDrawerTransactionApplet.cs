@@ -100,7 +100,7 @@ namespace Welririx.Cashiering
 				}
 			}
 
-			res = base.InitView();
+			res = InitView();
 
 			return res;
 		}
@@ -129,7 +129,7 @@ namespace Welririx.Cashiering
 				}
 			}
 
-			res = base.InitView();
+			res = InitView();
 
 			return res;
 		}
