@@ -127,8 +127,6 @@ namespace Welririx.UI.Web
 		/// <summary>The module's folder of views: the last part of the applet's namespace.</summary>
 		protected string PagePath { get { return GetType().Namespace.Substring(GetType().Namespace.LastIndexOf('.') + 1); } }
 
-		internal string Module { get { return PagePath; } }
-
 		#region Lifecycle
 		public virtual Result InitView()
 		{
@@ -169,7 +167,8 @@ namespace Welririx.UI.Web
 			Session.Shown.Add("closed " + GetType().Name);
 			if (ParentDelegate != null)
 			{
-				GridState state = FindGrid() == null ? null : FindGrid().State;
+				Grid grid = FindGrid();
+				GridState state = grid == null ? null : grid.State;
 				ParentDelegate(state == null || state.SelectedKey == null ? new object[0] : new[] { state.SelectedKey });
 			}
 		}
@@ -255,9 +254,14 @@ namespace Welririx.UI.Web
 			return VContext.ControlValues[id];
 		}
 
+		private string KeyContaining(string part)
+		{
+			return VContext.ControlValues.Keys.Cast<string>().FirstOrDefault(k => k.Contains(part));
+		}
+
 		protected object GetControlValueContaining(string part)
 		{
-			string key = VContext.ControlValues.Keys.Cast<string>().FirstOrDefault(k => k.Contains(part));
+			string key = KeyContaining(part);
 			return key == null ? null : VContext.ControlValues[key];
 		}
 
@@ -270,7 +274,7 @@ namespace Welririx.UI.Web
 
 		protected Result SetControlValueContaining(string part, object value)
 		{
-			string key = VContext.ControlValues.Keys.Cast<string>().FirstOrDefault(k => k.Contains(part));
+			string key = KeyContaining(part);
 			return key == null ? Result.NoDataFound : SetControlValue(key, value);
 		}
 
@@ -356,14 +360,14 @@ namespace Welririx.UI.Web
 			foreach (EditBox field in Controls().OfType<EditBox>().Where(c => c.CommonID != null))
 			{
 				string value = Converter.CastToString(GetControlValue(field.ClientID));
-				if (value != "") ops.Add(new IDOperativeByCommonID(Module, field.CommonID, ComparisonOperator.Equal, value));
+				if (value != "") ops.Add(new IDOperativeByCommonID(PagePath, field.CommonID, ComparisonOperator.Equal, value));
 			}
 
 			List<GridColumn> columns = grid.Controls.OfType<GridColumn>().ToList();
 			CDBSchema schema = null;
 			DataSource source = new DataSource();
 			DataViewPager rows = null;
-			Result res = ServerApplication.GetSchemaLoader(CurrentUser.GetProvider()).GenerateSchemaByCommonID(Module, columns[0].CommonID.Split('.')[0], ref schema);
+			Result res = ServerApplication.GetSchemaLoader(CurrentUser.GetProvider()).GenerateSchemaByCommonID(PagePath, columns[0].CommonID.Split('.')[0], ref schema);
 			if (res.IsSuccess) res += source.Init(schema, CurrentUser.GetProvider());
 			if (res.IsSuccess) res += source.Select(columns.Select(c => new KeyValuePair<string, string>(c.DataField, c.CommonID)), ops, grid.DataKeyField, ref rows);
 			if (!res.IsSuccess) return res;
