@@ -240,11 +240,8 @@ namespace Welririx.Core.Data
 		/// <summary>Sums the column over the rows that the where ops select; a raw value is summed as written.</summary>
 		public Result SelectSum(DBOperativeCollection columns, DBOperativeCollection where, ref double sum)
 		{
-			string select = string.Join(", ", columns.Select(c => c is IDOperativeRawValue ? c.Expression(m_Schema) : "SUM(" + c.Expression(m_Schema) + ")"));
-			List<object> values = new List<object>();
-			string sWhere = where.Where(m_Schema, values);
 			DataSet ds = null;
-			Result res = DataServices.ExecSQL(m_Provider, "SELECT " + select + " FROM " + m_Schema.From + sWhere, values.ToArray(), ref ds);
+			Result res = Query(columns.Select(c => c is IDOperativeRawValue ? c.Expression(m_Schema) : "SUM(" + c.Expression(m_Schema) + ")"), where, "", ref ds);
 			if (res.IsSuccess)
 			{
 				object value = ds.Tables[0].Rows[0][0];
@@ -256,17 +253,23 @@ namespace Welririx.Core.Data
 		/// <summary>Selects the columns, each under its alias, of the rows that the where ops select.</summary>
 		internal Result Select(IEnumerable<KeyValuePair<string, string>> columns, DBOperativeCollection where, string orderBy, ref DataViewPager result)
 		{
-			string select = string.Join(", ", columns.Select(c => m_Schema.Column(c.Value) + " AS " + c.Key));
-			List<object> values = new List<object>();
-			string sWhere = where.Where(m_Schema, values);
 			DataSet ds = null;
-			Result res = DataServices.ExecSQL(m_Provider, "SELECT " + select + " FROM " + m_Schema.From + sWhere + " ORDER BY " + orderBy, values.ToArray(), ref ds);
+			Result res = Query(columns.Select(c => m_Schema.Column(c.Value) + " AS " + c.Key), where, " ORDER BY " + orderBy, ref ds);
 			if (res.IsSuccess)
 			{
 				result = new DataViewPager(ds.Tables[0], where);
 				if (result.Count == 0) res = Result.NoDataFound;
 			}
 			return res;
+		}
+
+		/// <summary>Selects the expressions from the schema where the ops hold; the joins they need are added first.</summary>
+		internal Result Query(IEnumerable<string> expressions, DBOperativeCollection where, string tail, ref DataSet result)
+		{
+			string select = string.Join(", ", expressions);
+			List<object> values = new List<object>();
+			string sWhere = where.Where(m_Schema, values);
+			return DataServices.ExecSQL(m_Provider, "SELECT " + select + " FROM " + m_Schema.From + sWhere + tail, values.ToArray(), ref result);
 		}
 	}
 }
@@ -395,10 +398,10 @@ namespace Welririx.Core.Business
 		{
 			CDBSchema schema = new CDBSchema(typeof(T));
 			PropertyInfo key = DataMap.KeyProperty(typeof(T));
-			List<object> values = new List<object>();
-			string sWhere = where.Where(schema, values);
+			DataSource source = new DataSource();
+			source.Init(schema, DataProvider.Default);
 			DataSet ds = null;
-			Result res = DataServices.ExecSQL(DataProvider.Default, "SELECT " + schema.Column(typeof(T).Name + "." + key.Name) + " FROM " + schema.From + sWhere, values.ToArray(), ref ds);
+			Result res = source.Query(new[] { schema.Column(typeof(T).Name + "." + key.Name) }, where, "", ref ds);
 			Clear();
 			for (int i = 0; res.IsSuccess && i < ds.Tables[0].Rows.Count; i++)
 			{
