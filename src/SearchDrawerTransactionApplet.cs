@@ -302,7 +302,7 @@ namespace Welririx.Cashiering
                     oResult += dsDetail.SelectSum(oColumns, oWhere, ref sum);
 
                     string svAmount = sum.ToString("N");
-                    oResult = SetGroupBoxTitle(svAmount);
+                    oResult += SetGroupBoxTitle(svAmount);
                 }
                 
             }
@@ -338,7 +338,7 @@ namespace Welririx.Cashiering
                     oResult += dsDetail.SelectSum(oColumns, oWhere, ref sum);
 
                     string svAmount = sum.ToString("N");
-                    oResult = SetGroupBoxTitle(svAmount);
+                    oResult += SetGroupBoxTitle(svAmount);
                 
                 }
             }
@@ -410,7 +410,7 @@ namespace Welririx.Cashiering
 				}
 				else
 				{ //If cashier based - get the employee ID and set it to the employee id control.
-					oResult += SetControlValue(DecoratorID + "SearchEdit_ebCashier", CurrentUser.Employee.EmployeeID.ToString());
+					oResult += SetControlValue(DecoratorID + "SearchEdit_ebCashier", oDrawerToFilter.Cashier.EmployeeID.ToString());
 						//Disable the cashier ID control
 						oResult += EnableControl(GetDecoratedName("SearchEdit_ebCashier"), false);
 

@@ -100,7 +100,7 @@ namespace Welririx.Cashiering
 				}
 			}
 
-			res = InitView();
+			res += InitView();
 
 			return res;
 		}
@@ -129,7 +129,7 @@ namespace Welririx.Cashiering
 				}
 			}
 
-			res = InitView();
+			res += InitView();
 
 			return res;
 		}
@@ -177,7 +177,7 @@ namespace Welririx.Cashiering
 					res += LoadActiveDrawer();
 				}
 
-				res = RenderCDRApplicationSearch();
+				res += RenderCDRApplicationSearch();
 			}
 			return res;
 		}
@@ -596,7 +596,7 @@ namespace Welririx.Cashiering
 					{
 						if ( res.Code == Result.NoDataFound.Code )
 						{
-							res += Page.AddCommand( new CmdSetValidationMsg( "ebUserName", sUsername + "is not a valid user name." ) );
+							res += Page.AddCommand( new CmdSetValidationMsg( "ebUserName", sUsername + " is not a valid user name." ) );
 							bError = false;
 						}
 						else
@@ -803,7 +803,7 @@ namespace Welririx.Cashiering
 				}
 				else
 				{
-					res += SetControlValue( this.DecoratorID + "SearchEdit_ebCashier", CurrentUser.Employee.EmployeeID.ToString() );
+					res += SetControlValue( this.DecoratorID + "SearchEdit_ebCashier", regTran.CashDrawer.Cashier.EmployeeID.ToString() );
 					res += EnableControl( GetDecoratedName( "SearchEdit_ebCashier" ), false );
 				}
 				res += SetControlValue( this.DecoratorID + "SearchEdit_ebCashDrawerNum", regTran.CashDrawer.CashDrawerKey.ToString() );

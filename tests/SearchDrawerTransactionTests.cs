@@ -61,7 +61,7 @@ namespace Welririx.Cashiering.Tests
 		}
 
 		[Fact]
-		public void ActiveDrawer_CashierBased_FillsTheUsersEmployeeId()
+		public void ActiveDrawer_CashierBased_FillsTheDrawersCashier()
 		{
 			Exec("CASHIERING", "UPDATE CASHIERINGSETUP SET CASHDRAWERSTYLE = 0");
 			Open("boss", s_Applet, 1002);

@@ -90,7 +90,7 @@ namespace Welririx.Cashiering.Tests
 
 		[Theory]
 		[InlineData("boss", "wrong", "ebPassword", "Password entered is not valid.")]
-		[InlineData("nobody", "pw", "ebUserName", "nobodyis not a valid user name.")]
+		[InlineData("nobody", "pw", "ebUserName", "nobody is not a valid user name.")]
 		[InlineData("lead", "pw", "ebUserName", "Employee for login does not have sufficient access to void this transaction.")]
 		[InlineData("", "", "ebPassword", "A value is required.")]
 		public void Clerk_LoginThatCannotVoid_VoidsNothing(string sUser, string sPassword, string sControl, string sMessage)
