@@ -412,12 +412,12 @@ namespace Welririx.Cashiering
 		}
 
 		/// <summary>
-		/// Perform Search
+		/// Searches the drawer transactions of the active drawer
 		/// </summary>
 		/// <returns>
 		/// A Result class with success or failure information.
 		/// </returns>
-		public Result PerformSearch2()
+		public Result PerformSearch_WithDrawer()
 		{
 			Result res = Result.Success;
 
@@ -812,7 +812,7 @@ namespace Welririx.Cashiering
 
 			if ( res.IsSuccess )
 			{
-				res += PerformSearch2();
+				res += PerformSearch_WithDrawer();
 			}
 
 			return res;
