@@ -579,7 +579,7 @@ namespace Welririx.Cashiering
 				string sUsername = ( ( object )GetControlValue( "ebUserName" ) ).ToString();
 				string sPassword = ( ( object )GetControlValue( "ebPassword" ) ).ToString();
 				bool bValid = false;
-				bool bError = false;
+				bool bUserFound = false;
 				IAccessUser oAU;
 
 				res = ServerApplication.NewUserComponent( CurrentUser.GetProvider(), out oAU );
@@ -597,18 +597,18 @@ namespace Welririx.Cashiering
 						if ( res.Code == Result.NoDataFound.Code )
 						{
 							res += Page.AddCommand( new CmdSetValidationMsg( "ebUserName", sUsername + " is not a valid user name." ) );
-							bError = false;
+							bUserFound = false;
 						}
 						else
 						{
-							bError = true;
+							bUserFound = true;
 						}
 					}
 				}
 
 				if ( res.IsSuccess )
 				{
-					if ( bError )
+					if ( bUserFound )
 					{
 						res += oAU.ComparePassword( sPassword, out bValid );
 						if ( res.IsSuccess && !bValid )
