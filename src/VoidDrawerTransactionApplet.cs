@@ -284,7 +284,7 @@ namespace Welririx.Cashiering
 					{
 						foreach ( DataRow row in res_set.Tables[ 0 ].Rows )
 						{
-							reg_tran_key_list.Add( ( int )Converter.CastToInt( row[ 0 ] ) );
+							reg_tran_key_list.Add( Converter.CastToInt( row[ 0 ] ) );
 						}
 					}
 					else
@@ -387,8 +387,7 @@ namespace Welririx.Cashiering
 				{
 					decimal iTotal = 0;
 
-					string sControlID = "gcDrawerTran";
-					GridState state = FindGridState( sControlID );
+					GridState state = FindGridState( "gcDrawerTran" );
 
 					if ( state != null )
 					{
@@ -459,8 +458,7 @@ namespace Welririx.Cashiering
 				{
 					decimal iTotal = 0;
 
-					string sControlID = "gcDrawerTran";
-					Grid gridContainer = ( Grid )FindControl( sControlID );
+					Grid gridContainer = ( Grid )FindControl( "gcDrawerTran" );
 
 					if ( gridContainer != null )
 					{
@@ -531,15 +529,13 @@ namespace Welririx.Cashiering
 								else
 								{
 									// show already voided message
-									string sMessage = "AlreadyVoided";
-									DisplayMessage( sMessage );
+									DisplayMessage( "AlreadyVoided" );
 								}
 							}
 							else
 							{
 								// show cannot be voided message
-								string sMessage = "CannotVoid";
-								DisplayMessage( sMessage );
+								DisplayMessage( "CannotVoid" );
 							}
 						}
 
@@ -576,8 +572,8 @@ namespace Welririx.Cashiering
 			Result res = Result.Success;
 			if ( ValidatePageControls() )
 			{
-				string sUsername = ( ( object )GetControlValue( "ebUserName" ) ).ToString();
-				string sPassword = ( ( object )GetControlValue( "ebPassword" ) ).ToString();
+				string sUsername = GetControlValue( "ebUserName" ).ToString();
+				string sPassword = GetControlValue( "ebPassword" ).ToString();
 				bool bValid = false;
 				bool bUserFound = false;
 				IAccessUser oAU;
