@@ -180,10 +180,10 @@ namespace Welririx.Cashiering
             int iTranNoFrom = 0;
             int iTranNoTo = 0;
 
-            object val = this.GetControlValueContaining("ebTransNumFrom");
-            object val2 = this.GetControlValueContaining("ebTransNumTo");
-            bool bFromValid = Int32.TryParse(val.ToString(), out iTranNoFrom);
-            bool bToValid = Int32.TryParse(val2.ToString(), out iTranNoTo);
+            object valFrom = this.GetControlValueContaining("ebTransNumFrom");
+            object valTo = this.GetControlValueContaining("ebTransNumTo");
+            bool bFromValid = Int32.TryParse(valFrom.ToString(), out iTranNoFrom);
+            bool bToValid = Int32.TryParse(valTo.ToString(), out iTranNoTo);
 
             if (bFromValid)
             {
